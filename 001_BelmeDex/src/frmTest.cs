@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using GenCode128;
 using BelmeDex.Common;
 using BelmeDex.PrintUtils;
-using BelmeDex.RequestModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebSocket4Net;

@@ -18,7 +18,7 @@ namespace BelmeDex.Common
         public static string openUrl = "";
         static WebApiUtil()
         {
-            openUrl = "https://api.parcel-service.example/router/rest";
+            openUrl = System.Configuration.ConfigurationManager.AppSettings["openUrl"] ?? "https://api.parcel-service.example/router/rest";
         }
         #region 请求公共的接口
 
