@@ -548,7 +548,7 @@ namespace BelmeDex
         /// <param name="downloadUpdater">更新下载器：强制更新0：1</param>
         public static void StartAutoUpdater(string downloadUpdater = "0")
         {
-            var filePath = Application.StartupPath + @"\SysAutoUpdater.exe";
+            var filePath = Path.Combine(Application.StartupPath, "SysAutoUpdater.exe");
             if (!File.Exists(filePath) || downloadUpdater == "1")
             {
                 if (!DownLoadRemoteFile("SysAutoUpdater.exe", filePath))

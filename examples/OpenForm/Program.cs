@@ -16,6 +16,8 @@ namespace OpenForm
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // As in BelmeDex, an error in a window's handler is written out and the window stays.
+            Application.ThreadException += (sender, e) => Console.WriteLine(e.Exception);
             switch (args.Length > 0 ? args[0] : "")
             {
                 case nameof(FrmTemplateDesign):
