@@ -14,10 +14,6 @@ namespace BelmeDex.Tests
     /// </summary>
     public class DeveloperWindowTests
     {
-        public DeveloperWindowTests(AppFixture app)
-        {
-        }
-
         private static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);

@@ -11,8 +11,7 @@ namespace BelmeDex.Common
     {
         public enum FileAccess
         {
-            ReadOnly,
-            ReadWrite
+            ReadWrite = MemoryMappedFileAccess.ReadWrite
         }
 
         /// <summary>
@@ -29,8 +28,7 @@ namespace BelmeDex.Common
         {
             try
             {
-                var memoryAccess = access == FileAccess.ReadOnly ? MemoryMappedFileAccess.Read : MemoryMappedFileAccess.ReadWrite;
-                return new MemoryMappedFile(System.IO.MemoryMappedFiles.MemoryMappedFile.CreateOrOpen(name, size, memoryAccess));
+                return new MemoryMappedFile(System.IO.MemoryMappedFiles.MemoryMappedFile.CreateOrOpen(name, size, (MemoryMappedFileAccess)access));
             }
             catch (Exception ex)
             {
