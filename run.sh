@@ -9,7 +9,7 @@ root=$(pwd)
 sudo=$([ "$(id -u)" = 0 ] || echo sudo)
 
 missing=()
-for package in mono-complete xvfb xauth cups printer-driver-cups-pdf fonts-wqy-microhei; do
+for package in mono-complete xvfb xauth cups printer-driver-cups-pdf fonts-wqy-microhei curl; do
   dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
 if [ ${#missing[@]} -gt 0 ]; then
