@@ -61,17 +61,10 @@ namespace System.Management
                 RedirectStandardError = true
             };
             string state;
-            try
+            using (Process process = Process.Start(startInfo))
             {
-                using (Process process = Process.Start(startInfo))
-                {
-                    state = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                }
-            }
-            catch (Exception)
-            {
-                return 2;
+                state = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
             }
             if (state.Contains(" is idle")) return 3;
             if (state.Contains(" now printing")) return 4;

@@ -1,18 +1,16 @@
 using System;
-using System.Globalization;
 using System.IO;
 
 namespace BelmeDex.Common
 {
     /// <summary>
-    /// Writes log lines to Log\&lt;period&gt;.log under the program folder, one file per period of the log type.
+    /// Writes log lines to Log\Log\&lt;period&gt;.log under the program folder, one file a day.lt;yyyy-MM-ddLog\&lt;period&gt;.log under the program folder, one file a day.gt;.log under the program folder, one file a day.
     /// </summary>
     public class LogHelper
     {
         public static LogHelper LogInstance { get; } = new LogHelper();
 
         private readonly object _lock = new object();
-        private readonly LogType _logType = LogType.Daily;
         private readonly string _logDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
 
         public void Write(string text, LogMessageType type)
@@ -31,22 +29,7 @@ namespace BelmeDex.Common
             lock (_lock)
             {
                 Directory.CreateDirectory(_logDirectory);
-                File.AppendAllText(Path.Combine(_logDirectory, GetPeriodName(message.Datetime) + ".log"), message.ToString());
-            }
-        }
-
-        private string GetPeriodName(DateTime time)
-        {
-            switch (_logType)
-            {
-                case LogType.Weekly:
-                    return time.ToString("yyyy") + "-W" + CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(time, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday).ToString("00");
-                case LogType.Monthly:
-                    return time.ToString("yyyy-MM");
-                case LogType.Annually:
-                    return time.ToString("yyyy");
-                default:
-                    return time.ToString("yyyy-MM-dd");
+                File.AppendAllText(Path.Combine(_logDirectory, message.Datetime.ToString("yyyy-MM-dd") + ".log"), message.ToString());
             }
         }
     }
