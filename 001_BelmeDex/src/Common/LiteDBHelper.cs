@@ -20,56 +20,77 @@ namespace BelmeDex.Common
         private const int ExpireDays = 30;
 
         /// <summary>
+        /// Held around every use of the database: the socket thread stores and updates jobs while
+        /// the UI thread lists and deletes them, and LiteDB is not safe for two threads at once.
+        /// </summary>
+        private static readonly object _lock = new object();
+
+        /// <summary>
         /// One page of records, newest first. ydcode matches part of the waybill code, printStatus 0
         /// takes every state, and an end time given as a date alone counts its whole day.
         /// </summary>
         public static List<T> GetList<T>(string collection, string ydcode, int printStatus, string startTime, string endTime, out int dataCount, int pageSize, int pageIndex)
         {
-            ILiteQueryable<T> query = _database.GetCollection<T>(collection).Query();
-            if (!string.IsNullOrEmpty(ydcode))
+            lock (_lock)
             {
-                query = query.Where("INDEXOF($.ydCode, @0) >= 0", ydcode);
-            }
-            if (printStatus != (int)CommonEnums.PrintStatus.全部)
-            {
-                query = query.Where("$.printStatus = @0", printStatus);
-            }
-            if (!string.IsNullOrEmpty(startTime))
-            {
-                query = query.Where("$.createTime >= @0", DateTime.Parse(startTime));
-            }
-            if (!string.IsNullOrEmpty(endTime))
-            {
-                DateTime end = DateTime.Parse(endTime);
-                if (!endTime.Contains(":"))
+                ILiteQueryable<T> query = _database.GetCollection<T>(collection).Query();
+                if (!string.IsNullOrEmpty(ydcode))
                 {
-                    end = end.AddDays(1).AddTicks(-1);
+                    query = query.Where("INDEXOF($.ydCode, @0) >= 0", ydcode);
                 }
-                query = query.Where("$.createTime <= @0", end);
+                if (printStatus != (int)CommonEnums.PrintStatus.全部)
+                {
+                    query = query.Where("$.printStatus = @0", printStatus);
+                }
+                if (!string.IsNullOrEmpty(startTime))
+                {
+                    query = query.Where("$.createTime >= @0", DateTime.Parse(startTime));
+                }
+                if (!string.IsNullOrEmpty(endTime))
+                {
+                    DateTime end = DateTime.Parse(endTime);
+                    if (!endTime.Contains(":"))
+                    {
+                        end = end.AddDays(1).AddTicks(-1);
+                    }
+                    query = query.Where("$.createTime <= @0", end);
+                }
+                dataCount = query.Count();
+                return query.OrderByDescending("$.createTime").Skip((pageIndex - 1) * pageSize).Limit(pageSize).ToList();
             }
-            dataCount = query.Count();
-            return query.OrderByDescending("$.createTime").Skip((pageIndex - 1) * pageSize).Limit(pageSize).ToList();
         }
 
         public static bool DeleteByIds<T>(string collection, List<string> ids)
         {
             var idArray = new BsonArray(ids.Select(id => new BsonValue(id)));
-            return _database.GetCollection<T>(collection).DeleteMany(BsonExpression.Create("$._id IN @0", idArray)) > 0;
+            lock (_lock)
+            {
+                return _database.GetCollection<T>(collection).DeleteMany(BsonExpression.Create("$._id IN @0", idArray)) > 0;
+            }
         }
 
         public static void DeleteExpireDate(string collection)
         {
-            _database.GetCollection(collection).DeleteMany(BsonExpression.Create("$.createTime < @0", DateTime.Now.AddDays(-ExpireDays)));
+            lock (_lock)
+            {
+                _database.GetCollection(collection).DeleteMany(BsonExpression.Create("$.createTime < @0", DateTime.Now.AddDays(-ExpireDays)));
+            }
         }
 
         public static void Insert<T>(string collection, IEnumerable<T> items)
         {
-            _database.GetCollection<T>(collection).InsertBulk(items);
+            lock (_lock)
+            {
+                _database.GetCollection<T>(collection).InsertBulk(items);
+            }
         }
 
         public static bool Update<T>(string collection, T item)
         {
-            return _database.GetCollection<T>(collection).Update(item);
+            lock (_lock)
+            {
+                return _database.GetCollection<T>(collection).Update(item);
+            }
         }
     }
 }
