@@ -30,7 +30,6 @@ server=$!
 trap 'kill $server 2>/dev/null' EXIT
 for _ in $(seq 60); do curl -s -o /dev/null http://127.0.0.1:18090/data/printclient/printUpdateList.xml && break; sleep 0.5; done
 
-export MONO_IOMAP=all
 case "${1:-}" in
   test)
     xvfb-run -a dotnet test BelmeDex.sln --no-build

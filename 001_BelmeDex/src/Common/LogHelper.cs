@@ -4,7 +4,7 @@ using System.IO;
 namespace BelmeDex.Common
 {
     /// <summary>
-    /// Writes log lines to Log\Log\&lt;period&gt;.log under the program folder, one file a day.lt;yyyy-MM-ddLog\&lt;period&gt;.log under the program folder, one file a day.gt;.log under the program folder, one file a day.
+    /// Writes log lines to Log\yyyy-MM-dd.log under the program folder, one file a day.
     /// </summary>
     public class LogHelper
     {
