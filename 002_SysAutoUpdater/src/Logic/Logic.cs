@@ -58,7 +58,8 @@ namespace SysAutoUpdater.Logic
             var remoteFiles = GetServerUpdateFiles(_serverUpdateListPath);
             foreach (var remoteFile in remoteFiles)
             {
-                var fileName = Path.Combine(_currentDirectory, remoteFile.Path, remoteFile.Name);
+                // A config.xml is installed as its config file, so that is the file to compare.
+                var fileName = Regex.Replace(Path.Combine(_currentDirectory, remoteFile.Path, remoteFile.Name), "\\.config.xml$", ".config", RegexOptions.IgnoreCase);
                 //不存在将此文件添加到列表
                 if (!File.Exists(fileName))
                 {
@@ -183,6 +184,7 @@ namespace SysAutoUpdater.Logic
                             catch (Exception ex)
                             {
                                 Debug.WriteLine("Error:" + ex.Message);
+                                errorString = (ex.InnerException ?? ex).Message;
                             }
                             evtDownload.Set();
                         };
@@ -247,7 +249,7 @@ namespace SysAutoUpdater.Logic
                 }
                 else
                 {
-                    dirName = Path.Combine(dirName, remotFile.Name);
+                    dirName = Regex.Replace(Path.Combine(dirName, remotFile.Name), "\\.config.xml$", ".config", RegexOptions.IgnoreCase);
 
                     //如果这个文件存在
                     if (File.Exists(dirName))
@@ -340,6 +342,7 @@ namespace SysAutoUpdater.Logic
                             catch (Exception ex)
                             {
                                 Debug.WriteLine("Error:" + ex.Message);
+                                errorString = (ex.InnerException ?? ex).Message;
                             }
                             evtDownload.Set();
                         };
@@ -377,11 +380,7 @@ namespace SysAutoUpdater.Logic
                 errorString = ex.Message + ex.StackTrace + ex.Source;
             }
 
-            //如果自动更新程序已经更新，并且需要替换，如果没有替换，则一直等待
-            if (selfUpdate || needDownloadCount <= 0)
-            {
-                OnDownloadCompleted(_mainAppPath, isCompleted, errorString);
-            }
+            OnDownloadCompleted(_mainAppPath, isCompleted, errorString);
 
         }
 
@@ -627,9 +626,11 @@ namespace SysAutoUpdater.Logic
             var directorySecurity = new DirectorySecurity();
             var inheritance = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
 
-            var accessRuleEveryone = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl,
+            // Everyone and Users may read and run what the folder holds; only those with write
+            // rights on the program folder may change it.
+            var accessRuleEveryone = new FileSystemAccessRule("Everyone", FileSystemRights.ReadAndExecute,
                 inheritance, PropagationFlags.None, AccessControlType.Allow);
-            var accessRuleUsers = new FileSystemAccessRule("Users", FileSystemRights.FullControl,
+            var accessRuleUsers = new FileSystemAccessRule("Users", FileSystemRights.ReadAndExecute,
                 inheritance, PropagationFlags.None, AccessControlType.Allow);
 
             directorySecurity.AddAccessRule(accessRuleEveryone);
