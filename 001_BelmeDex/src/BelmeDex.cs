@@ -162,11 +162,13 @@ namespace BelmeDex
                 tableName = table.TableName;
             }
             CommonDataSet = CommonDataSet ?? new DataSet();
-            if (CommonDataSet.Tables.Contains(table.TableName))
+            if (CommonDataSet.Tables.Contains(tableName))
             {
-                CommonDataSet.Tables.Remove(table.TableName);
+                CommonDataSet.Tables.Remove(tableName);
             }
-            CommonDataSet.Tables.Add(table.Copy());
+            DataTable copy = table.Copy();
+            copy.TableName = tableName;
+            CommonDataSet.Tables.Add(copy);
         }
 
         public static void RemoveCacheTable(string tableName)
@@ -385,14 +387,14 @@ namespace BelmeDex
 
         private enum PrinterStatus
         {
-            打印中 = 7,
+            打印中 = 8,
             其他状态 = 1,
             未知,
             空闲,
             正在打印,
             预热,
             停止打印,
-            离线 = 8,
+            离线 = 7,
         }
 
         private static PrinterStatus GetPrinterStat(string PrinterDevice)
@@ -401,10 +403,12 @@ namespace BelmeDex
             //  打开打印机
             string escapedDevice = (PrinterDevice ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
             string strPrinter = "win32_printer.DeviceId='" + escapedDevice + "'";
-            ManagementObject mo = new ManagementObject(strPrinter);
-            mo.Get();
-            // 读取状态属性并将其转换为PrinterStatus
-            tps = (PrinterStatus)Convert.ToInt32(mo.Properties["PrinterStatus"].Value);
+            using (ManagementObject mo = new ManagementObject(strPrinter))
+            {
+                mo.Get();
+                // 读取状态属性并将其转换为PrinterStatus
+                tps = (PrinterStatus)Convert.ToInt32(mo.Properties["PrinterStatus"].Value);
+            }
             return tps;
         }
 
@@ -455,7 +459,7 @@ namespace BelmeDex
                 {
                     var apiMethod = new RequestApi();
                     var versionModel = apiMethod.GetVersion();
-                    if (string.Compare(AppContext.AppVersion, versionModel.version, StringComparison.Ordinal) < 0)
+                    if (new Version(AppContext.AppVersion) < new Version(versionModel.version))
                     {
                         if (!string.IsNullOrEmpty(versionModel.downloadUrl))
                         {
@@ -505,7 +509,7 @@ namespace BelmeDex
             {
                 var apiMethod = new RequestApi();
                 var versionModel = apiMethod.GetVersion();
-                if (string.Compare(AppContext.AppVersion, versionModel.version, StringComparison.Ordinal) < 0)
+                if (new Version(AppContext.AppVersion) < new Version(versionModel.version))
                 {
                     if (!string.IsNullOrEmpty(versionModel.downloadUrl))
                     {
@@ -575,7 +579,7 @@ namespace BelmeDex
         {
             try
             {
-                string domais = $"http://ver1.printhost.example/data/printclient/{fileName}?rid={Guid.NewGuid().ToString("N")}";
+                string domais = $"https://ver1.printhost.example/data/printclient/{fileName}?rid={Guid.NewGuid().ToString("N")}";
                 if (File.Exists(localPath))
                 {
                     File.SetAttributes(localPath, FileAttributes.Normal);

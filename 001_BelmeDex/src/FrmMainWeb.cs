@@ -219,12 +219,13 @@ namespace BelmeDex
             string filePath = @"res://BelmeDex/WebResources/index.html";
             Blink.Url = filePath;
             // When the page finishes loading, the loading picture is replaced by the page, and the
-            // border, shadow and taskbar entry are turned on.
+            // border and shadow are turned on, and the taskbar entry unless HideForm sent the
+            // window to the tray.
             Blink.LoadingFinish += (sender, args) =>
             {
                 this.Text = _text;
                 this.ShowShadow = true;
-                this.ShowInTaskbar = true;
+                this.ShowInTaskbar = this.WindowState != FormWindowState.Minimized;
                 this.dSkinBaseControl1.BackColor = Color.White;
                 this.FormBorderStyle = FormBorderStyle.Sizable;
                 this.dSkinBaseControlBg.Visible = false;
@@ -356,8 +357,9 @@ namespace BelmeDex
         private void FrmMainWeb_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Without the exit flag, closing only hides the window to the tray. The exit menu and
-            // AllowExitApp are the only ways to set the flag.
-            if (!this._allowExitApp)
+            // AllowExitApp are the only ways to set the flag; logging off or shutting Windows down
+            // closes the window without it.
+            if (!this._allowExitApp && e.CloseReason != CloseReason.WindowsShutDown)
             {
                 e.Cancel = true;
                 this.WindowState = FormWindowState.Minimized;

@@ -60,8 +60,9 @@ namespace BelmeDex
                     IntPtr existHandle = GetMainWindowHandleByMmf();
                     if (existHandle != IntPtr.Zero)
                     {
-                        // The window is shown with command 1 when minimized and 9 otherwise.
-                        ShowWindow(existHandle, IsIconic(existHandle) ? 1/* 正常 */ : 9 /* 还原 */);
+                        // A minimized window is restored with command 9; any other is shown as it is
+                        // with command 5, so a maximized window stays maximized.
+                        ShowWindow(existHandle, IsIconic(existHandle) ? 9 /* 还原 */ : 5 /* 显示 */);
                         SwitchToThisWindow(existHandle, true);
                         return;  //不创建新进程，只是前提现有进程
                     }

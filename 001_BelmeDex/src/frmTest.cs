@@ -109,7 +109,7 @@ public class frmTest : Form
         var data = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.StartupPath, "mockData.json"));
         var json = JsonConvert.DeserializeObject<JObject>(data);
         //长文本
-        foreach (var item in json)
+        foreach (var item in json.Properties().ToList())
         {
             json["jJNote"] = "测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试测试";
         }
@@ -147,9 +147,9 @@ public class frmTest : Form
             if (printerName.ToLower() == PrinterName.ToLower())
             {
 
-                // Only the status codes "3", "4" and "7" count as enabled; any other code, or no
-                // printer with a matching name, returns false.
-                return new string[] { "3", "4", "7" }.Contains(printer["PrinterStatus"].ToString().ToLower());
+                // Only the status codes "3" (idle) and "4" (printing) count as enabled; any other
+                // code, "7" (offline) among them, or no printer with a matching name, returns false.
+                return new string[] { "3", "4" }.Contains(printer["PrinterStatus"].ToString().ToLower());
             }
         }
         return false;
@@ -162,17 +162,18 @@ public class frmTest : Form
         Console.WriteLine("111111");
         Console.WriteLine(functions.net_getWebSocketState());
         List<string> printerNameList = new List<string>();
-        LocalPrintServer server = new LocalPrintServer();
-
+        using (LocalPrintServer server = new LocalPrintServer())
         //获取本地打印机队列集合
-        PrintQueueCollection localPrinterCollection = server.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local });
-
-        foreach (PrintQueue pq in localPrinterCollection)
+        using (PrintQueueCollection localPrinterCollection = server.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local }))
         {
-            //获取本地打印机或打印机的名称
-            string printerName = pq.Name;
-            Console.WriteLine(pq.IsOffline);
-            printerNameList.Add(printerName);
+            foreach (PrintQueue pq in localPrinterCollection)
+            {
+                //获取本地打印机或打印机的名称
+                string printerName = pq.Name;
+                Console.WriteLine(pq.IsOffline);
+                printerNameList.Add(printerName);
+                pq.Dispose();
+            }
         }
     }
 

@@ -26,7 +26,7 @@ namespace System.Management
         public PropertyData this[string propertyName] => Find(p => p.Name == propertyName);
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly string _deviceId;
 
@@ -70,6 +70,13 @@ namespace System.Management
             if (state.Contains(" now printing")) return 4;
             if (state.Contains(" disabled")) return 7;
             return 2;
+        }
+
+        /// <summary>
+        /// The stand-in holds nothing that needs releasing.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 

@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using BelmeDex.Forms;
 using Newtonsoft.Json.Linq;
@@ -40,6 +42,35 @@ namespace BelmeDex.Tests
                 Assert.Equal(new Size(378, 514), preview.Size);
                 Assert.True(JobTests.CountDarkPixels(preview) > 1000);
             }
+        }
+
+        [Fact]
+        public void TemplateDesignConvertsTheFieldNamesOfTheTemplates()
+        {
+            // The conversion works on the Templates folder two levels above the program's.
+            string folder = Path.GetFullPath(Path.Combine(Application.StartupPath, "..", "..", "Templates"));
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "convert.jsonc");
+            File.WriteAllText(file, "${AddtionalServices2} ${AddtionalServices3}");
+            int forms = Application.OpenForms.Count;
+
+            // Its end is told in a message box, which waits on a thread of its own until it is closed.
+            var thread = new Thread(() =>
+            {
+                using (var form = new FrmTemplateDesign())
+                {
+                    Handle(form, "btnConvertField_Click");
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            AppFixture.WaitFor(() => Application.OpenForms.Count > forms);
+            Form message = Application.OpenForms[Application.OpenForms.Count - 1];
+            message.Invoke(new Action(message.Close));
+            Assert.True(thread.Join(10000));
+
+            Assert.Equal("${additionalServices_second} ${additionalServices_third}", File.ReadAllText(file));
+            File.Delete(file);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -86,12 +87,52 @@ namespace BelmeDex.Tests
             }
         }
 
+        private string PdfPrinterStatus()
+        {
+            return JArray.Parse(_page.net_getPrinterList()).Single(p => p.Value<string>("printerName") == "PDF").Value<string>("printerStatus");
+        }
+
+        private static void Cups(string command)
+        {
+            using (var process = System.Diagnostics.Process.Start(command, "PDF"))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
         [Fact]
         public void PrinterListHasThePdfQueueAndItsStatus()
         {
-            JToken pdf = JArray.Parse(_page.net_getPrinterList()).Single(p => p.Value<string>("printerName") == "PDF");
+            Assert.Contains(PdfPrinterStatus(), new[] { "空闲", "正在打印" });
 
-            Assert.Contains(pdf.Value<string>("printerStatus"), new[] { "空闲", "正在打印" });
+            Cups("cupsdisable");
+            try
+            {
+                Assert.Equal("离线", PdfPrinterStatus());
+            }
+            finally
+            {
+                Cups("cupsenable");
+            }
+        }
+
+        [Fact]
+        public void CacheTableIsSavedUnderTheGivenName()
+        {
+            DataTable table = CacheUtil.GetCacheTable("cacheTestSource");
+            table.Rows.Add("value");
+            try
+            {
+                CacheUtil.SaveCacheTable(table, "cacheTestTarget");
+
+                Assert.Equal("value", CacheUtil.GetCacheScalar("cacheTestTarget"));
+            }
+            finally
+            {
+                CacheUtil.RemoveCacheTable("cacheTestSource");
+                CacheUtil.RemoveCacheTable("cacheTestTarget");
+            }
         }
 
         [Fact]
@@ -205,6 +246,39 @@ namespace BelmeDex.Tests
             Assert.Contains("webApi.update_new_version()", _app.TakeScripts());
             Assert.Equal(ServerUrl + "/data/printclient/printUpdateList.xml", AppContext.updateXml);
             Assert.Equal("V20.1", _page.net_getVersionNo());
+
+            // 20.10 is newer than the server's 20.2.
+            AppContext.AppVersion = "20.10";
+            try
+            {
+                Assert.False(CSharePrimaryAbility.SystemUpdateNeed());
+                Assert.False(_page.net_IsNewVersion());
+            }
+            finally
+            {
+                AppContext.AppVersion = "20.1";
+            }
+        }
+
+        [Fact]
+        public void OpenApiFailuresGiveNoData()
+        {
+            string openUrl = WebApiUtil.openUrl;
+            try
+            {
+                // Nothing listens on port 1: every attempt fails and no answer comes back.
+                WebApiUtil.openUrl = "http://127.0.0.1:1/router/rest";
+                Assert.Null(WebApiUtil.GetResultFromOpenApi(new Dictionary<string, object>(), "printclient.version.get"));
+
+                // An address that no request can be made to.
+                WebApiUtil.openUrl = "no-such-scheme://host";
+                Assert.Empty(WebApiUtil.GetResultFromOpenApi(new Dictionary<string, object>(), "printclient.version.get"));
+                Assert.Null(new RequestApi().GetVersion());
+            }
+            finally
+            {
+                WebApiUtil.openUrl = openUrl;
+            }
         }
 
         [Fact]
@@ -228,6 +302,7 @@ namespace BelmeDex.Tests
 
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
             Assert.Contains("\t" + text + "\n", File.ReadAllText(file));
+            Assert.EndsWith("\t" + text + "\n", $"{new LogMessage(text, LogMessageType.Information)}");
         }
     }
 }

@@ -89,15 +89,41 @@ namespace BelmeDex.Tests
                 g.PageUnit = GraphicsUnit.Millimeter;
                 string text = "一二三四五六七八九十一二三四五六七八九十\r\n\r\n末行";
 
-                var lines = (List<string>)Call(GraphicsUtilType, "SplitTextToLines", g, 20f, text, font);
+                var lines = (List<string>)Call(GraphicsUtilType, "SplitTextToLines", g, 30f, text, font);
 
                 Assert.True(lines.Count > 3);
                 Assert.Equal("一二三四五六七八九十一二三四五六七八九十末行", string.Concat(lines));
                 Assert.Equal("末行", lines[lines.Count - 1]);
-                Assert.All(lines, line => Assert.True(g.MeasureString(line.Substring(0, line.Length - 1), font).Width < 20));
+                Assert.All(lines, line => Assert.True(g.MeasureString(line, font).Width < 30));
+                Assert.Equal(new List<string> { "一二三" }, Call(GraphicsUtilType, "SplitTextToLines", g, 0f, "一二三", font));
                 float rowHeight = g.MeasureString("国", font).Height;
                 Assert.Equal(2, Call(GraphicsUtilType, "GetPrintableRowCount", g, "国", font, rowHeight * 2.5f));
                 Assert.Equal(999, Call(GraphicsUtilType, "GetPrintableRowCount", g, "国", font, 0f));
+            }
+        }
+
+        [Fact]
+        public void ImageFieldTakesADataUri()
+        {
+            string uri;
+            using (var red = new Bitmap(4, 4))
+            {
+                using (Graphics g = Graphics.FromImage(red))
+                {
+                    g.Clear(Color.Red);
+                }
+                uri = TypeUtil.ImageToBase64(red);
+            }
+
+            using (var image = new Bitmap(400, 400))
+            {
+                using (Graphics g = Graphics.FromImage(image))
+                {
+                    g.Clear(Color.White);
+                    PrintDirectiveUtil.ExcuteDirective(g, "[{\"type\":\"image\",\"x\":0,\"y\":0,\"width\":20,\"height\":20,\"field\":\"${img}\"}]", "{\"img\":\"" + uri + "\"}");
+                }
+
+                Assert.Equal(Color.Red.ToArgb(), image.GetPixel(30, 30).ToArgb());
             }
         }
 
@@ -134,10 +160,9 @@ namespace BelmeDex.Tests
             _app.TakeScripts();
 
             Assert.False(PrintUtil.Print("No-Such-Printer", "[]", "{}", "136"));
+            Assert.Contains("您设置的默认打印机不存在", _app.TakeScripts());
             Assert.False(PrintUtil.Print("", "[]", "{}", "136"));
-
-            string scripts = _app.TakeScripts();
-            Assert.Equal(2, scripts.Split(new[] { "您设置的默认打印机不存在" }, StringSplitOptions.None).Length - 1);
+            Assert.Contains("未设置默认打印机", _app.TakeScripts());
         }
     }
 }

@@ -74,7 +74,7 @@ namespace BelmeDex.Common
         /// ToString override
         /// </summary>
         /// <returns></returns>
-        public string ToString()
+        public override string ToString()
         {
             // Invariant culture keeps the date format independent of the machine locale. Type is
             // not written, and entries end with "\n".

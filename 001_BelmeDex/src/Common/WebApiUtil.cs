@@ -49,7 +49,7 @@ namespace BelmeDex.Common
             }
             catch (Exception)
             {
-                return JObject.Parse("");
+                return new JObject();
             }
         }
         public static JObject HttpRequest(string requestData, string method)
@@ -60,10 +60,10 @@ namespace BelmeDex.Common
             // null reference.
             using (HttpWebResponse httpWebResponse = GetHttpWebResponse(requestData, method))
             {
-                // With no response, this returns an empty object rather than null.
+                // With no response, this returns null so that the caller tries again.
                 if (httpWebResponse == null)
                 {
-                    return jsonObject;
+                    return null;
                 }
 
                 using (Stream responseStream = httpWebResponse.GetResponseStream())
@@ -133,6 +133,7 @@ namespace BelmeDex.Common
             }
             catch (WebException exception)
             {
+                exception.Response?.Dispose();
                 LogHelper.LogInstance.Write(exception, LogMessageType.Error, "GetHttpWebResponse");
             }
             return null;

@@ -78,6 +78,7 @@ namespace BelmeDex.Forms
 
             }
             Image image = PrintUtil.PrintPreview(richTextBox1.Text, MockDataJson(), paperWidth ? "136" : "210");
+            pictureBox1.Image?.Dispose();
             pictureBox1.Image = image;
             pictureBox1.SizeMode = PictureBoxSizeMode.StretchImage;
         }
@@ -129,8 +130,8 @@ namespace BelmeDex.Forms
                     tplText = Regex.Replace(tplText, pattern , pattern, RegexOptions.IgnoreCase);
                 }
                 tplText = Regex.Replace(tplText, "{ydCode}", "{ydCode}", RegexOptions.IgnoreCase);
-                tplText = Regex.Replace(tplText, "{AddtionalServices3}", "{additionalServices_second}", RegexOptions.IgnoreCase);
-                tplText = Regex.Replace(tplText, "{AddtionalServices2}", "{additionalServices_third}", RegexOptions.IgnoreCase);
+                tplText = Regex.Replace(tplText, "{AddtionalServices3}", "{additionalServices_third}", RegexOptions.IgnoreCase);
+                tplText = Regex.Replace(tplText, "{AddtionalServices2}", "{additionalServices_second}", RegexOptions.IgnoreCase);
 
                 tplText = Regex.Replace(tplText, "{AddtionalServices}", "{additionalServices}", RegexOptions.IgnoreCase);
 
@@ -201,7 +202,7 @@ namespace BelmeDex.Forms
                 tplText = Regex.Replace(tplText, "{originCrossCode_OriginTabletrolleyCode}", "{originCrossCodeAndTrolleyCode}", RegexOptions.IgnoreCase);
                 tplText = Regex.Replace(tplText, "{crossCode_TabletrolleyCode}", "{jdAllCateCenterNo}", RegexOptions.IgnoreCase);
 
-                 tplText = Regex.Replace(tplText, "备注:\\\\${jJNote}", "备注:${jJNote}", RegexOptions.IgnoreCase);
+                 tplText = Regex.Replace(tplText, "备注:\\\\\\${jJNote}", "备注:${jJNote}", RegexOptions.IgnoreCase);
                 tplText = Regex.Replace(tplText, "{jdBzDepartName}", "{destinationSiteName}", RegexOptions.IgnoreCase);
                 tplText = Regex.Replace(tplText, "{jdDepartNumber}", "{destinationRoad}", RegexOptions.IgnoreCase);
                 tplText = Regex.Replace(tplText, "{jdAllCateCenterName}", "{targetSortCenterName}", RegexOptions.IgnoreCase);
@@ -285,8 +286,9 @@ namespace BelmeDex.Forms
             {
                 return;
             }
-            // The width is always "210" here, whatever the file name prefix that preview uses.
-            PrintUtil.Print(txtPrinterName.Text, richTextBox1.Text, MockDataJson(), "210");
+            // The width follows the file name prefix, as in preview.
+            bool paperWidth = Path.GetFileName(cmbTemplates.SelectedItem.As<string>()).StartsWith("136");
+            PrintUtil.Print(txtPrinterName.Text, richTextBox1.Text, MockDataJson(), paperWidth ? "136" : "210");
         }
     }
 }

@@ -22,9 +22,13 @@ namespace BelmeDex.PrintUtils
                 byte[] imgByte = Convert.FromBase64String(base64Img);
                 MemoryStream ms = new MemoryStream();
                 ms.Write(imgByte, 0, imgByte.Length);  //将数组中的字节写入到内存流当中
-                // The Bitmap reads from the stream, which is closed here. GDI+ may still read from
-                // a stream that a Bitmap was created from.
-                Bitmap bmp = new Bitmap(ms);
+                // GDI+ may read from the stream a Bitmap was created from for as long as that Bitmap
+                // lives, so a copy that does not need the stream is returned and the stream closed.
+                Bitmap bmp;
+                using (Bitmap source = new Bitmap(ms))
+                {
+                    bmp = new Bitmap(source);
+                }
                 ms.Close();
                 ms = null;
                 return bmp;

@@ -287,9 +287,10 @@ namespace BelmeDex.PrintUtils
             // A one-character code gets no bars, but its caption is still drawn.
             if (code.Length > 1)
             {
-                // Each new barcode image is created here and is not disposed after drawing.
-                System.Drawing.Image img = Code128Rendering.MakeBarcodeImage(code, 1, true);
-                g.DrawImage(img, x, y, codeBarWidth, codeBarHeight);
+                using (System.Drawing.Image img = Code128Rendering.MakeBarcodeImage(code, 1, true))
+                {
+                    g.DrawImage(img, x, y, codeBarWidth, codeBarHeight);
+                }
             }
             // Passing null skips the caption. Empty or blank text uses the code itself as the
             // caption.
@@ -459,9 +460,8 @@ namespace BelmeDex.PrintUtils
         /// <returns></returns>
         private static int GetPrintableRowCharCount(System.Drawing.Graphics g, string text, System.Drawing.Font font, float areaWidth)
         {
-            // 999 stands for no limit when there is no width. Substring would throw for a line
-            // shorter than 999.
-            if (areaWidth <= 0) return 999;
+            // With no width there is no limit, so the whole line fits.
+            if (areaWidth <= 0) return text.Length;
 
             if (String.IsNullOrWhiteSpace(text))
             {
@@ -471,9 +471,9 @@ namespace BelmeDex.PrintUtils
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
-                // Measures the prefix before character i. So count becomes i+1 while text[0..i)
-                // fits, which allows one more character than the width check proved.
-                string calcText = text.Substring(0, i);
+                // Measures the prefix up to and including character i, so count becomes i+1 only
+                // while text[0..i] fits.
+                string calcText = text.Substring(0, i + 1);
                 float width = g.MeasureString(calcText, font).Width;
                 if (width < areaWidth) count++;
                 else break;//当文本长度大于区域时则退出计算

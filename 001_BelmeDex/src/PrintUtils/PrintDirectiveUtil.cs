@@ -100,18 +100,20 @@ namespace BelmeDex.PrintUtils
             {
                 value = value.Substring(0, directive.maxLength);
             }
-            Font font = CreateFont(directive);
-            // wrap takes priority over vertical when both are set.
-            if (directive.wrap)
+            using (Font font = CreateFont(directive))
             {
-                GraphicsUtil.DrawTextInWrap(g, directive.x, directive.y, directive.width, directive.height, value, font, directive.textHeight);
+                // wrap takes priority over vertical when both are set.
+                if (directive.wrap)
+                {
+                    GraphicsUtil.DrawTextInWrap(g, directive.x, directive.y, directive.width, directive.height, value, font, directive.textHeight);
+                }
+                else if (directive.vertical)
+                {
+                    GraphicsUtil.DrawTextInVertical(g, directive.x, directive.y, value, font, directive.width, directive.height, directive.textHeight);
+                }
+                else
+                    GraphicsUtil.DrawText(g, directive.x, directive.y, directive.width, directive.height, value, font, directive.align, null);
             }
-            else if (directive.vertical)
-            {
-                GraphicsUtil.DrawTextInVertical(g, directive.x, directive.y, value, font, directive.width, directive.height, directive.textHeight);
-            }
-            else
-                GraphicsUtil.DrawText(g, directive.x, directive.y, directive.width, directive.height, value, font, directive.align, null);
         }
 
         /// <summary>
@@ -137,19 +139,27 @@ namespace BelmeDex.PrintUtils
                 {
                     // Downloads synchronously while the page is being drawn, so a slow server
                     // holds up the preview or print job.
-                    Stream stream = WebRequest.Create(value).GetResponse().GetResponseStream();
-                    if (stream != null)
+                    using (WebResponse response = WebRequest.Create(value).GetResponse())
                     {
-                        image = Image.FromStream(stream);
-                    }
-                    else
-                    {
-                        return;
+                        Stream stream = response.GetResponseStream();
+                        if (stream != null)
+                        {
+                            // The image reads from its stream as long as it lives, so the body is
+                            // kept in memory, where closing the response leaves it.
+                            MemoryStream body = new MemoryStream();
+                            stream.CopyTo(body);
+                            image = Image.FromStream(body);
+                        }
+                        else
+                        {
+                            return;
+                        }
                     }
                 }
-                else if (Regex.IsMatch(value, base64ImagePattern))
+                else if (Regex.IsMatch(value, base64ImagePattern, RegexOptions.IgnoreCase))
                 {
-                    image = CommonUtil.Base64ToImage(value);
+                    // Only the base64 text after the comma is decoded.
+                    image = CommonUtil.Base64ToImage(value.Substring(value.IndexOf(',') + 1));
                 }
                 else if (value == "icon-receive")
                 {
@@ -163,10 +173,12 @@ namespace BelmeDex.PrintUtils
                 }
                 else if (!String.IsNullOrWhiteSpace(value))
                 {
-                    Font font = CreateFont(directive);
                     // A value that is not an image is drawn as text in a white brush inside the
                     // same box.
-                    GraphicsUtil.DrawTextInWhiteBrush(g, directive.x, directive.y, value, directive.width, directive.height, font);
+                    using (Font font = CreateFont(directive))
+                    {
+                        GraphicsUtil.DrawTextInWhiteBrush(g, directive.x, directive.y, value, directive.width, directive.height, font);
+                    }
                 }
 
                 if (image != null)
@@ -174,9 +186,14 @@ namespace BelmeDex.PrintUtils
                     GraphicsUtil.DrawImage(g, directive.x, directive.y, directive.width, directive.height, image);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                LogHelper.LogInstance.Write(e, LogMessageType.Warning, "DrawImage");
+            }
+            finally
+            {
+                // Releases the image, and the file it was loaded from.
+                image?.Dispose();
             }
         }
 
@@ -208,9 +225,11 @@ namespace BelmeDex.PrintUtils
         private static void DrawCircle(Graphics g, DirectiveModel directive, string dataJson)
         {
             string value = GetParameterText(directive.field, directive.trimChars, dataJson);
-            Font font = CreateFont(directive);
-            float lineWidth = directive.lineWidth > 0 ? directive.lineWidth : 0.5f;
-            GraphicsUtil.DrawCircle(g, directive.x, directive.y, directive.diameter, font, value, lineWidth);
+            using (Font font = CreateFont(directive))
+            {
+                float lineWidth = directive.lineWidth > 0 ? directive.lineWidth : 0.5f;
+                GraphicsUtil.DrawCircle(g, directive.x, directive.y, directive.diameter, font, value, lineWidth);
+            }
         }
 
         /// <summary>
@@ -229,8 +248,10 @@ namespace BelmeDex.PrintUtils
             {
                 barcodeCaption = GetParameterText(directive.barcodeField, directive.trimChars, dataJson);
             }
-            Font font = CreateFont(directive);
-            GraphicsUtil.DrawBarcode(g, directive.x,directive.y,directive.width,directive.height, code, font, barcodeCaption);
+            using (Font font = CreateFont(directive))
+            {
+                GraphicsUtil.DrawBarcode(g, directive.x,directive.y,directive.width,directive.height, code, font, barcodeCaption);
+            }
         }
 
         #region 公共方法

@@ -36,9 +36,10 @@ namespace BelmeDex.PrintUtils
                     previewBitmap = Properties.Resources.wayBill210;
                     break;
             }
-            Graphics g = GraphicsUtil.GetGraphics(previewBitmap);
-
-            PrintDirectiveUtil.ExcuteDirective(g, directives, dataJson);
+            using (Graphics g = GraphicsUtil.GetGraphics(previewBitmap))
+            {
+                PrintDirectiveUtil.ExcuteDirective(g, directives, dataJson);
+            }
             return previewBitmap;
         }
 
@@ -53,13 +54,11 @@ namespace BelmeDex.PrintUtils
         public static bool Print(string printerName, string directives, string dataJson, string templateType = "210")
         {
             string errmsg = "";
-            // Both checks run; when the name is blank the second check also fails and its message
-            // replaces the first.
             if (string.IsNullOrWhiteSpace(printerName))
             {
                 errmsg = "未设置默认打印机";
             }
-            if (!PrinterSettings.InstalledPrinters.Cast<string>().Contains(printerName))
+            else if (!PrinterSettings.InstalledPrinters.Cast<string>().Contains(printerName))
             {
                 errmsg = "您设置的默认打印机不存在";
             }
