@@ -145,7 +145,7 @@ namespace BelmeDex.PrintUtils
                         if (stream != null)
                         {
                             // The image reads from its stream as long as it lives, so the body is
-                            // kept in memory, where closing the response leaves it.
+                            // copied into memory, which stays readable once the response is closed.
                             MemoryStream body = new MemoryStream();
                             stream.CopyTo(body);
                             image = Image.FromStream(body);
