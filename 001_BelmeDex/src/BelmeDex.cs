@@ -36,7 +36,7 @@ namespace BelmeDex
                 if (FrmMainWeb.Instance != null && _isNewVersion != value)
                 {
                     _isNewVersion = value;
-                    FrmMainWeb.Instance.ExcuteJs("webApi.update_new_version()");
+                    FrmMainWeb.Instance.ExecuteJs("webApi.update_new_version()");
                 }
                 _isNewVersion = value;
             }
@@ -208,7 +208,7 @@ namespace BelmeDex
 
         private static void LoadCommonCacheFromLocal()
         {
-            CommonDataSet = LoadFormLocalCache(_cacheFileName);
+            CommonDataSet = LoadFromLocalCache(_cacheFileName);
         }
 
         public static bool SaveToLocalCache(DataSet dataSet, string cacheName)
@@ -228,7 +228,7 @@ namespace BelmeDex
             }
         }
 
-        public static DataSet LoadFormLocalCache(string cacheName)
+        public static DataSet LoadFromLocalCache(string cacheName)
         {
             var dataSet = new DataSet();
             try
@@ -336,7 +336,7 @@ namespace BelmeDex
             return result;
         }
 
-        public static void CheckOnece()
+        public static void CheckOnce()
         {
             List<string> checkList = new List<string>();
             for (int i = 0; i < 400000; i++)
@@ -602,7 +602,7 @@ namespace BelmeDex
 
         public static void DeleteExpireData()
         {
-            LiteDBHelper.DeleteExpireDate("printData");
+            LiteDBHelper.DeleteExpireData("printData");
         }
 
         public static string GetVersionNo()

@@ -235,7 +235,7 @@ namespace BelmeDex
                 CSharePrimaryAbility.CheckSystemUpdate();
                 if(AppContext.IsNewVersion)
                 {
-                    ExcuteJs("webApi.update_new_version()");
+                    ExecuteJs("webApi.update_new_version()");
                 }
             };
             Blink.Dock = DockStyle.Fill;
@@ -259,7 +259,7 @@ namespace BelmeDex
             }
 
             // Tells the page the new state so its own maximize button can follow.
-            ExcuteJs(string.Format(@"webApi.update_is_maximized_form({0})", this.WindowState == FormWindowState.Maximized ? "true" : "false"));
+            ExecuteJs(string.Format(@"webApi.update_is_maximized_form({0})", this.WindowState == FormWindowState.Maximized ? "true" : "false"));
         }
 
         #region 【窗口移动】
@@ -319,7 +319,7 @@ namespace BelmeDex
         /// 执行JS
         /// </summary>
         /// <param name="js"></param>
-        public void ExcuteJs(string js)
+        public void ExecuteJs(string js)
         {
             try
             {
@@ -336,7 +336,7 @@ namespace BelmeDex
             }
             catch (Exception ex)
             {
-                LogHelper.LogInstance.Write(ex, LogMessageType.Error, "ExcuteJs:" + js);
+                LogHelper.LogInstance.Write(ex, LogMessageType.Error, "ExecuteJs:" + js);
             }
         }
 
@@ -351,7 +351,7 @@ namespace BelmeDex
             // newlines in msg cannot break the script. The doubled braces are literal braces in
             // the format string.
             msg = string.Format(@"webApi_message({{showClose: true,message: {0},type: {1}}})", JsonConvert.ToString(msg), JsonConvert.ToString(type));
-            ExcuteJs(msg);
+            ExecuteJs(msg);
         }
 
         private void FrmMainWeb_FormClosing(object sender, FormClosingEventArgs e)

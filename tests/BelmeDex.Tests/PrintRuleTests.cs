@@ -51,7 +51,7 @@ namespace BelmeDex.Tests
                 using (Graphics g = Graphics.FromImage(image))
                 {
                     g.Clear(Color.White);
-                    PrintDirectiveUtil.ExcuteDirective(g, directives, data);
+                    PrintDirectiveUtil.ExecuteDirective(g, directives, data);
                 }
                 return Ink(image);
             }
@@ -120,7 +120,7 @@ namespace BelmeDex.Tests
                 using (Graphics g = Graphics.FromImage(image))
                 {
                     g.Clear(Color.White);
-                    PrintDirectiveUtil.ExcuteDirective(g, "[{\"type\":\"image\",\"x\":0,\"y\":0,\"width\":20,\"height\":20,\"field\":\"${img}\"}]", "{\"img\":\"" + uri + "\"}");
+                    PrintDirectiveUtil.ExecuteDirective(g, "[{\"type\":\"image\",\"x\":0,\"y\":0,\"width\":20,\"height\":20,\"field\":\"${img}\"}]", "{\"img\":\"" + uri + "\"}");
                 }
 
                 Assert.Equal(Color.Red.ToArgb(), image.GetPixel(30, 30).ToArgb());

@@ -15,7 +15,7 @@ namespace BelmeDex.Common
         private static readonly LiteDatabase _database = new LiteDatabase(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "printData.db"));
 
         /// <summary>
-        /// Records older than this many days are removed by DeleteExpireDate.
+        /// Records older than this many days are removed by DeleteExpireData.
         /// </summary>
         private const int ExpireDays = 30;
 
@@ -69,7 +69,7 @@ namespace BelmeDex.Common
             }
         }
 
-        public static void DeleteExpireDate(string collection)
+        public static void DeleteExpireData(string collection)
         {
             lock (_lock)
             {

@@ -23,7 +23,7 @@ namespace BelmeDex.PrintUtils
         /// <param name="g"></param>
         /// <param name="directiveJson"></param>
         /// <param name="dataJson"></param>
-        public static void ExcuteDirective(Graphics g, string directiveJson, string dataJson)
+        public static void ExecuteDirective(Graphics g, string directiveJson, string dataJson)
         {
             // Set before any directive runs, so every x, y, width and height in the template is
             // read as millimetres whatever surface g draws on.
@@ -33,13 +33,13 @@ namespace BelmeDex.PrintUtils
                 // A null or malformed directive list throws here, gets logged and is rethrown, so
                 // the caller sees it; a failing single directive does not.
                 List<DirectiveModel> directiveList = JsonConvert.DeserializeObject<List<DirectiveModel>>(directiveJson);
-                directiveList.ForEach(directive => { ExcuteDirective(g, directive, dataJson); });
+                directiveList.ForEach(directive => { ExecuteDirective(g, directive, dataJson); });
             }
             catch (Exception e)
             {
                 // Logged as an error and rethrown; PrintPreview lets it through and Print turns it
                 // into a false result.
-                LogHelper.LogInstance.Write(e, LogMessageType.Error, "ExcuteDirective");
+                LogHelper.LogInstance.Write(e, LogMessageType.Error, "ExecuteDirective");
                 throw;
             }
         }
@@ -50,7 +50,7 @@ namespace BelmeDex.PrintUtils
         /// <param name="g"></param>
         /// <param name="directive"></param>
         /// <param name="dataJson"></param>
-        private static void ExcuteDirective(Graphics g, DirectiveModel directive, string dataJson)
+        private static void ExecuteDirective(Graphics g, DirectiveModel directive, string dataJson)
         {
             // Each directive is isolated: an exception is logged as a warning and drawing goes on
             // with the next one, so one bad field leaves a gap rather than a blank page.
@@ -81,7 +81,7 @@ namespace BelmeDex.PrintUtils
             }
             catch (Exception e)
             {
-                LogHelper.LogInstance.Write(e, LogMessageType.Warning, "ExcuteDirective");
+                LogHelper.LogInstance.Write(e, LogMessageType.Warning, "ExecuteDirective");
             }
         }
 

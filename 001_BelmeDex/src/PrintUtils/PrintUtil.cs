@@ -38,7 +38,7 @@ namespace BelmeDex.PrintUtils
             }
             using (Graphics g = GraphicsUtil.GetGraphics(previewBitmap))
             {
-                PrintDirectiveUtil.ExcuteDirective(g, directives, dataJson);
+                PrintDirectiveUtil.ExecuteDirective(g, directives, dataJson);
             }
             return previewBitmap;
         }
@@ -75,7 +75,7 @@ namespace BelmeDex.PrintUtils
                 pd.PrintPage += new PrintPageEventHandler((sender, e) =>
                 {
                     Graphics g = e.Graphics;
-                    PrintDirectiveUtil.ExcuteDirective(g, directives, dataJson);
+                    PrintDirectiveUtil.ExecuteDirective(g, directives, dataJson);
                 });
                 SetPrinterPageSize(pd, templateType);
                 pd.PrinterSettings.PrinterName = printerName;//指定打印机
