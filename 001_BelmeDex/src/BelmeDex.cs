@@ -399,7 +399,7 @@ namespace BelmeDex
 
         private static PrinterStatus GetPrinterStat(string PrinterDevice)
         {
-            PrinterStatus tps = new PrinterStatus();
+            PrinterStatus status = new PrinterStatus();
             //  打开打印机
             string escapedDevice = (PrinterDevice ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
             string strPrinter = "win32_printer.DeviceId='" + escapedDevice + "'";
@@ -407,9 +407,9 @@ namespace BelmeDex
             {
                 mo.Get();
                 // 读取状态属性并将其转换为PrinterStatus
-                tps = (PrinterStatus)Convert.ToInt32(mo.Properties["PrinterStatus"].Value);
+                status = (PrinterStatus)Convert.ToInt32(mo.Properties["PrinterStatus"].Value);
             }
-            return tps;
+            return status;
         }
 
         #endregion
@@ -579,7 +579,7 @@ namespace BelmeDex
         {
             try
             {
-                string domais = $"https://ver1.printhost.example/data/printclient/{fileName}?rid={Guid.NewGuid().ToString("N")}";
+                string url = $"https://ver1.printhost.example/data/printclient/{fileName}?rid={Guid.NewGuid().ToString("N")}";
                 if (File.Exists(localPath))
                 {
                     File.SetAttributes(localPath, FileAttributes.Normal);
@@ -588,7 +588,7 @@ namespace BelmeDex
                 {
                     wc.Headers.Add("Pragma", "no-cache");
                     wc.Headers.Add("Host", "ver1.printhost.example");
-                    wc.DownloadFile(domais, localPath);
+                    wc.DownloadFile(url, localPath);
                 }
                 return true;
             }

@@ -49,7 +49,7 @@ namespace BelmeDex
 
 
         #region 不规则窗体移动相关
-        bool isMouse = false;
+        bool isDragging = false;
         int originX = 0;
         int originY = 0;
         int mouseX = 0;
@@ -276,7 +276,7 @@ namespace BelmeDex
             {
                 if (e.Y < 36)
                 {
-                    isMouse = true;
+                    isDragging = true;
                     originX = this.Location.X;
                     originY = this.Location.Y;
                     // mouseX and mouseY hold the screen position of the press. With the form at
@@ -290,7 +290,7 @@ namespace BelmeDex
         private void windowMove_MouseMove(object sender, MouseEventArgs e)
         {
             //当标志位为true的时候执行窗体的移动
-            if (isMouse)
+            if (isDragging)
             {
                 // e.X + Location.X is the pointer's current screen X, so x is the total offset
                 // since the press. With the pointer at client 30 and the form still at 100, x = 30
@@ -307,10 +307,10 @@ namespace BelmeDex
 
         private void windowMove_MouseUp(object sender, MouseEventArgs e)
         {
-            if (isMouse)
+            if (isDragging)
             {
                 //当鼠标放开时，标志位false说明窗口不移动了
-                isMouse = false;
+                isDragging = false;
             }
         }
         #endregion
@@ -421,18 +421,18 @@ namespace BelmeDex
             }
 
             // 获得字符串的字节数组
-            byte[] littleEndianByteArray = Encoding.Convert(
+            byte[] pathBytes = Encoding.Convert(
                                 Encoding.Default,
                                 Encoding.UTF8,
                                 Encoding.Default.GetBytes(localPath));
 
             // 先Alloc出本机内存
-            IntPtr unManagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(littleEndianByteArray.Length + 1);
+            IntPtr unManagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(pathBytes.Length + 1);
 
             // 然后将byte[]数组拷贝到ptrByte里 
-            System.Runtime.InteropServices.Marshal.Copy(littleEndianByteArray, 0, unManagedPointer, littleEndianByteArray.Length);
+            System.Runtime.InteropServices.Marshal.Copy(pathBytes, 0, unManagedPointer, pathBytes.Length);
             // 最后添加上末尾的结束符 
-            System.Runtime.InteropServices.Marshal.WriteByte(unManagedPointer, littleEndianByteArray.Length, 0);
+            System.Runtime.InteropServices.Marshal.WriteByte(unManagedPointer, pathBytes.Length, 0);
 
             // The path is passed as a UTF-8 byte string ending in the extra zero byte written
             // above.

@@ -190,25 +190,25 @@ namespace BelmeDex
         [JSFunctionAttribute]
         public void net_refreshTemplates()
         {
-            var templeList = new RequestApi().GetTemplates("");
+            var templateList = new RequestApi().GetTemplates("");
 
             // On failure the current template list is kept and only a warning is shown.
-            if (templeList != null)
+            if (templateList != null)
             {
-                AppContext.TemplateInfoList = templeList;
+                AppContext.TemplateInfoList = templateList;
                 PrintTemplateUtil.UpdateLocalTemplates();
             }
 
-            string templeMsg = "模板刷新成功";
-            string templeType = "success";
+            string message = "模板刷新成功";
+            string messageType = "success";
 
-            if (templeList == null)
+            if (templateList == null)
             {
-                templeMsg = "模板刷新失败";
-                templeType = "warning";
+                message = "模板刷新失败";
+                messageType = "warning";
             }
 
-            FrmMainWeb.Instance.ShowMessageInJs(templeMsg, templeType);
+            FrmMainWeb.Instance.ShowMessageInJs(message, messageType);
         }
     }
 }

@@ -34,11 +34,11 @@ namespace BelmeDex
         {
             // All libraries are checked before anything else runs, because a missing assembly
             // would fail later with a less useful error.
-            string[] fileLosts = new[] { "DSkin.dll", "mb.dll", "Newtonsoft.Json.dll", "GenCode128.dll", "LiteDB.dll", "WebSocket4Net.dll", "SuperSocket.ClientEngine.dll" };
-            var fileNamesLst = fileLosts.Where(name => !File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name))).ToList();
-            if (fileNamesLst.Any())
+            string[] requiredFiles = new[] { "DSkin.dll", "mb.dll", "Newtonsoft.Json.dll", "GenCode128.dll", "LiteDB.dll", "WebSocket4Net.dll", "SuperSocket.ClientEngine.dll" };
+            var missingFiles = requiredFiles.Where(name => !File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name))).ToList();
+            if (missingFiles.Any())
             {
-                MessageBox.Show($"{string.Join(",", fileNamesLst)}已丢失，系统无法运行");
+                MessageBox.Show($"{string.Join(",", missingFiles)}已丢失，系统无法运行");
                 return;
             }
 
@@ -48,12 +48,12 @@ namespace BelmeDex
             //注册全局异常
             RegisterHandleExceptionEvent();
 
-            bool ret;
-            // The mutex is named by ProductName. ret is false when another instance already owns
-            // it. The using block holds the mutex for the whole Run loop.
-            using (System.Threading.Mutex mutex = new System.Threading.Mutex(true, Application.ProductName, out ret))
+            bool createdNew;
+            // The mutex is named by ProductName. createdNew is false when another instance already
+            // owns it. The using block holds the mutex for the whole Run loop.
+            using (System.Threading.Mutex mutex = new System.Threading.Mutex(true, Application.ProductName, out createdNew))
             {
-                if (!ret)
+                if (!createdNew)
                 {
                     // The running instance stored its window handle in shared memory. Bringing
                     // that window forward replaces starting a second copy.

@@ -7,7 +7,7 @@ namespace BelmeDex
     public class SystemTimer
     {
         private readonly System.Timers.Timer _sysCheckTemplateTimer = null;
-        private readonly System.Timers.Timer _sysCheckTemplateTimer_version = null;
+        private readonly System.Timers.Timer _sysCheckVersionTimer = null;
 
         public SystemTimer()
         {
@@ -16,8 +16,8 @@ namespace BelmeDex
             _sysCheckTemplateTimer = new System.Timers.Timer(3600000);
             _sysCheckTemplateTimer.Elapsed += _sysCheckTemplateTimer_Elapsed;
 
-            _sysCheckTemplateTimer_version = new System.Timers.Timer(7200000);
-            _sysCheckTemplateTimer_version.Elapsed += _sysCheckTemplateTimer_version_Elapsed;
+            _sysCheckVersionTimer = new System.Timers.Timer(7200000);
+            _sysCheckVersionTimer.Elapsed += _sysCheckVersionTimer_Elapsed;
 
             // Templates are loaded once at construction so the first refresh does not wait an
             // hour.
@@ -27,7 +27,7 @@ namespace BelmeDex
         public void Start()
         {
             _sysCheckTemplateTimer.Start();
-            _sysCheckTemplateTimer_version.Start();
+            _sysCheckVersionTimer.Start();
         }
 
         private void _sysCheckTemplateTimer_Elapsed(object sender, ElapsedEventArgs e)
@@ -54,12 +54,12 @@ namespace BelmeDex
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void _sysCheckTemplateTimer_version_Elapsed(object sender, ElapsedEventArgs e)
+        private void _sysCheckVersionTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
                 // Stopped during the check for the same reason as the template timer.
-                _sysCheckTemplateTimer_version.Stop();
+                _sysCheckVersionTimer.Stop();
                 CSharePrimaryAbility.CheckSystemUpdate();
                 CSharePrimaryAbility.DeleteExpireData();
             }
@@ -69,7 +69,7 @@ namespace BelmeDex
             }
             finally
             {
-                _sysCheckTemplateTimer_version.Start();
+                _sysCheckVersionTimer.Start();
             }
         }
     }

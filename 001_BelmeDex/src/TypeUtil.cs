@@ -48,18 +48,18 @@ namespace BelmeDex
         /// </summary>
         public static string ImageToBase64(Image img)
         {
-            string strbaser64 = "";
+            string dataUri = "";
             using (MemoryStream ms = new MemoryStream())
             {
                 // img为Image对象
                 img.Save(ms, ImageFormat.Png);
-                Byte[] arrImage1 = new Byte[ms.Length];
+                Byte[] imageBytes = new Byte[ms.Length];
                 ms.Position = 0;
-                ms.Read(arrImage1, 0, (Int32)ms.Length);
+                ms.Read(imageBytes, 0, (Int32)ms.Length);
                 ms.Close();
-                strbaser64 = "data:image/png;base64," + Convert.ToBase64String(arrImage1);
+                dataUri = "data:image/png;base64," + Convert.ToBase64String(imageBytes);
             }
-            return strbaser64;
+            return dataUri;
         }
     }
 }

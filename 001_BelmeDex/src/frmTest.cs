@@ -40,11 +40,11 @@ public class frmTest : Form
 
 
         // InstalledPrinters is a non-generic collection, so Cast is needed before ToList.
-        List<string> soureList = System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<string>().ToList();
+        List<string> printerList = System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<string>().ToList();
 
-        for (int i = 0; i < soureList.Count(); i++)
+        for (int i = 0; i < printerList.Count(); i++)
         {
-            listBox1.Items.Add(soureList[i]);
+            listBox1.Items.Add(printerList[i]);
         }
 
         Console.WriteLine(new JsFunctions().net_getWebSocketState() + "1");
@@ -52,7 +52,7 @@ public class frmTest : Form
         BelmeDex.Common.SocketHelper.ServerStart(new JsFunctions().net_getAppId());
     }
 
-    private void test1()
+    private void TestOfWin32Printer()
     {
         //注意搜索的类名Win32_Printer
         ManagementObjectSearcher objSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
@@ -191,8 +191,8 @@ public class frmTest : Form
         BelmeDex.Common.SocketHelper.SaveDataToDB(datalist);
 
         BelmeDex.Common.SocketHelper.Print(datalist);
-        var pp = new JsFunctions().net_getPrintTaskList("", 2, "", "", 10, 1);
-        Console.WriteLine(pp);
+        var taskList = new JsFunctions().net_getPrintTaskList("", 2, "", "", 10, 1);
+        Console.WriteLine(taskList);
 
     }
 

@@ -40,12 +40,12 @@ namespace BelmeDex.Common
         /// <summary>
         /// 创建目录
         /// </summary>
-        /// <param name="dirPath"></param>
-        public static void CreateDirectory(string dirPath)
+        /// <param name="filePath"></param>
+        public static void CreateDirectory(string filePath)
         {
             // The argument is treated as a file path, and only its parent folder is created. For
             // example, "D:\a\b\c.txt" creates "D:\a\b".
-            dirPath = Path.GetDirectoryName(dirPath);
+            string dirPath = Path.GetDirectoryName(filePath);
             if (!Directory.Exists(dirPath))
                 Directory.CreateDirectory(dirPath);
         }

@@ -26,19 +26,19 @@ namespace BelmeDex.Common
         /// 公共接口请求
         /// </summary>
         /// <param name="requestData">请求参数</param>
-        /// <param name="serviceUrl">方法名</param>
+        /// <param name="method">方法名</param>
         /// <returns></returns>
-        public static JObject GetResultFromOpenApi(Dictionary<string, object> requestData, string serviceUrl)
+        public static JObject GetResultFromOpenApi(Dictionary<string, object> requestData, string method)
         {
             try
             {
                 JObject result = null;
                 // Serialized once so every attempt sends the same body.
-                var requestdatastr = JsonConvert.SerializeObject(requestData);
+                var requestJson = JsonConvert.SerializeObject(requestData);
                 //请求三次，如果请求出现异常
                 for (int i = 0; i < 3; i++)
                 {
-                    result = HttpRequest(requestdatastr, serviceUrl);
+                    result = HttpRequest(requestJson, method);
                     if (result != null)
                     {
                         return result;
@@ -106,15 +106,15 @@ namespace BelmeDex.Common
             // An empty body is not written, and ContentLength is left unset.
             if (!string.IsNullOrEmpty(requestData))
             {
-                byte[] btBodys = Encoding.UTF8.GetBytes(requestData);
+                byte[] bodyBytes = Encoding.UTF8.GetBytes(requestData);
                 // This is a byte count, not a character count. "运单" is 2 characters but 6 UTF-8
                 // bytes.
-                request.ContentLength = btBodys.Length;
+                request.ContentLength = bodyBytes.Length;
                 Stream stream = null;
                 try
                 {
                     stream = request.GetRequestStream();
-                    stream.Write(btBodys, 0, btBodys.Length);
+                    stream.Write(bodyBytes, 0, bodyBytes.Length);
                     stream.Close();
                 }
                 catch (WebException exception)

@@ -68,16 +68,16 @@ namespace BelmeDex.Forms
 
         private void btnPreview_Click(object sender, EventArgs e)
         {
-            bool paperWidth = false;
+            bool is136 = false;
             if(!string.IsNullOrWhiteSpace(cmbTemplates.SelectedItem.As<string>()))
             {
                 // Paper width comes from the file name prefix. For example, "136_small.txt" gives
                 // "136" and any other name gives "210". A server template name works too, because
                 // GetFileName returns a bare name unchanged.
-                paperWidth = Path.GetFileName(cmbTemplates.SelectedItem.ToString()).StartsWith("136");
+                is136 = Path.GetFileName(cmbTemplates.SelectedItem.ToString()).StartsWith("136");
 
             }
-            Image image = PrintUtil.PrintPreview(richTextBox1.Text, MockDataJson(), paperWidth ? "136" : "210");
+            Image image = PrintUtil.PrintPreview(richTextBox1.Text, MockDataJson(), is136 ? "136" : "210");
             pictureBox1.Image?.Dispose();
             pictureBox1.Image = image;
             pictureBox1.SizeMode = PictureBoxSizeMode.StretchImage;
@@ -287,8 +287,8 @@ namespace BelmeDex.Forms
                 return;
             }
             // The width follows the file name prefix, as in preview.
-            bool paperWidth = Path.GetFileName(cmbTemplates.SelectedItem.As<string>()).StartsWith("136");
-            PrintUtil.Print(txtPrinterName.Text, richTextBox1.Text, MockDataJson(), paperWidth ? "136" : "210");
+            bool is136 = Path.GetFileName(cmbTemplates.SelectedItem.As<string>()).StartsWith("136");
+            PrintUtil.Print(txtPrinterName.Text, richTextBox1.Text, MockDataJson(), is136 ? "136" : "210");
         }
     }
 }

@@ -241,18 +241,18 @@ namespace BelmeDex.PrintUtils
             for (int i = 0; i < lines.Count; i++)
             {
                 if (i >= printableRowCount) return;//超过区域高度 剩余内容不打印
-                float textHeight_;
+                float rowHeight;
                 if (textHeight <= 0)
                 {
                     // MeasureString adds padding, so 0.8 is taken off to close up the gaps between
                     // rows.
-                    textHeight_ = g.MeasureString(lines[i], font).Height - 0.8f;
+                    rowHeight = g.MeasureString(lines[i], font).Height - 0.8f;
                 }
                 else
                 {
-                    textHeight_ = textHeight;
+                    rowHeight = textHeight;
                 }
-                g.DrawString(lines[i], font, System.Drawing.Brushes.Black, x, y + textHeight_ * i);
+                g.DrawString(lines[i], font, System.Drawing.Brushes.Black, x, y + rowHeight * i);
             }
         }
 

@@ -272,21 +272,21 @@ namespace BelmeDex.PrintUtils
                 // With empty data no substitution happens, but trimChars still applies.
                 if (!String.IsNullOrWhiteSpace(dataJson))
                 {
-                    JObject jdata = JsonConvert.DeserializeObject<JObject>(dataJson);
+                    JObject data = JsonConvert.DeserializeObject<JObject>(dataJson);
 
                     // Non-greedy, so "${a}-${b}" yields the two keys a and b rather than one key
                     // spanning both.
                     Regex regex = new Regex(@"\$\{(.*?)\}");
-                    MatchCollection matchs = regex.Matches(field);
-                    foreach (Match item in matchs)
+                    MatchCollection matches = regex.Matches(field);
+                    foreach (Match item in matches)
                     {
                         //参数名称
-                        JToken parameValue = jdata[item.Groups[1].Value];
+                        JToken parameterValue = data[item.Groups[1].Value];
                         // A key that is missing from the data is left unreplaced, not blanked.
-                        if (parameValue != null)
+                        if (parameterValue != null)
                         {
                             //替换
-                            value = value.Replace(item.Groups[0].Value, TypeUtil.As<string>(parameValue));
+                            value = value.Replace(item.Groups[0].Value, TypeUtil.As<string>(parameterValue));
                         }
                     }
                 }
