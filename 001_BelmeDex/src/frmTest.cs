@@ -70,7 +70,7 @@ public class frmTest : Form
                                              "Server_Unknown", "Power Save"};
             foreach (PropertyData data in printer.Properties)
             {
-                if (data.Name == "VisualStyleElement.Window.Caption" || data.Name == "Default" || data.Name == "ServerName")
+                if (data.Name == "Caption" || data.Name == "Default" || data.Name == "ServerName")
                 {
                     Console.WriteLine(data.Name + " = " + data.Value?.ToString());
                 }
@@ -191,7 +191,7 @@ public class frmTest : Form
         BelmeDex.Common.SocketHelper.SaveDataToDB(datalist);
 
         BelmeDex.Common.SocketHelper.Print(datalist);
-        var taskList = new JsFunctions().net_getPrintTaskList("", 2, "", "", 10, 1);
+        var taskList = new JsFunctions().net_getPrintTaskList("", (int)CommonEnums.PrintStatus.已打印, "", "", 10, 1);
         Console.WriteLine(taskList);
 
     }
