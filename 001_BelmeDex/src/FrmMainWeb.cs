@@ -216,8 +216,7 @@ namespace BelmeDex
         /// </summary>
         private void LoadPage()
         {
-            string filePath = @"res://BelmeDex/WebResources/index.html";
-            Blink.Url = filePath;
+            Blink.Url = @"res://BelmeDex/WebResources/index.html";
             // When the page finishes loading, the loading picture is replaced by the page, and the
             // border and shadow are turned on, and the taskbar entry unless HideForm sent the
             // window to the tray.

@@ -25,8 +25,7 @@ namespace BelmeDex
         [JSFunctionAttribute]
         public string net_getAppId()
         {
-            string appId = CSharePrimaryAbility.GetAppId();
-            return appId;
+            return CSharePrimaryAbility.GetAppId();
         }
 
         /// <summary>

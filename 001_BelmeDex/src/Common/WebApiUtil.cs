@@ -55,7 +55,6 @@ namespace BelmeDex.Common
         public static JObject HttpRequest(string requestData, string method)
         {
             string responseData = null;
-            JObject jsonObject = new JObject();
             // GetHttpWebResponse returns null after a WebException, and using skips disposal of a
             // null reference.
             using (HttpWebResponse httpWebResponse = GetHttpWebResponse(requestData, method))
@@ -73,12 +72,10 @@ namespace BelmeDex.Common
 
                     streamReader.Close();
                     responseStream.Close();
-                    streamReader = null;
                 }
             }
             // Throws if the body is not a JSON object, for example an array or plain text.
-            jsonObject = JObject.Parse(responseData);
-            return jsonObject;
+            return JObject.Parse(responseData);
         }
 
         /// <summary>

@@ -90,11 +90,7 @@ namespace BelmeDex.Forms
             string jsonPath = Path.Combine(System.Windows.Forms.Application.StartupPath, "mockData.json");
 
             JObject jsonObj = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(jsonPath));
-            foreach (KeyValuePair<string, JToken> kv in jsonObj)
-            {
-            }
-            string mockData = JsonConvert.SerializeObject(jsonObj);
-            return mockData;
+            return JsonConvert.SerializeObject(jsonObj);
         }
 
         private string  MockTemplate()

@@ -30,7 +30,6 @@ namespace BelmeDex.PrintUtils
                     bmp = new Bitmap(source);
                 }
                 ms.Close();
-                ms = null;
                 return bmp;
             }
             catch (Exception)

@@ -500,7 +500,7 @@ namespace BelmeDex.PrintUtils
             }
             float textHeight = g.MeasureString(text, font).Height;
             // Only full rows are counted. For area 50 and row 12, 4 rows are printed.
-            double countDouble = Math.Floor((double)(areaHeight / textHeight));
+            double countDouble = Math.Floor(areaHeight / textHeight);
 
             return Convert.ToInt32(countDouble);
         }

@@ -80,8 +80,7 @@ namespace BelmeDex.PrintUtils
                 SetPrinterPageSize(pd, templateType);
                 pd.PrinterSettings.PrinterName = printerName;//指定打印机
                 // StandardPrintController prints without showing a progress dialog.
-                PrintController printController = new StandardPrintController();
-                pd.PrintController = printController;
+                pd.PrintController = new StandardPrintController();
                 pd.Print();
                 return true;
             }

@@ -301,7 +301,6 @@ namespace SysAutoUpdater.Logic
                 while (files.Count > 0)
                 {
                     var downLoadFile = files[0];
-                    var size = downLoadFile.Size;
                     if (downLoadFile.NeedRestart)
                     {
                         selfUpdate = true;
