@@ -35,7 +35,7 @@ namespace SysAutoUpdater.Logic
         private readonly string _mainAppPath;
         private readonly string _serverUpdateListPath;
         private readonly string _currentDirectory = null;
-        private readonly string _tempBakcupDirectory = null;
+        private readonly string _tempDownloadDirectory = null;
 
         /// <summary>
         /// 构造函数
@@ -48,7 +48,7 @@ namespace SysAutoUpdater.Logic
             _serverUpdateListPath = listPath;
 
             _currentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            _tempBakcupDirectory = Path.Combine(_currentDirectory, "TempDownLoad");
+            _tempDownloadDirectory = Path.Combine(_currentDirectory, "TempDownLoad");
         }
 
         private List<RemoteFile> GetNeedUpdateFiles()
@@ -83,27 +83,27 @@ namespace SysAutoUpdater.Logic
             needUpdateFilesCount = files.Count;
             OnTotalFileDownloadChanged(0, needUpdateFilesCount);
             //判断已经从临时文件夹拷出
-            var downLoadCompeletedFiles = new List<RemoteFile>();
+            var needDownLoadFiles = new List<RemoteFile>();
             foreach (var remoteFile in files)
             {
-                var fileName = Path.Combine(_tempBakcupDirectory, remoteFile.Path, remoteFile.Name);
+                var fileName = Path.Combine(_tempDownloadDirectory, remoteFile.Path, remoteFile.Name);
                 if (File.Exists(fileName))
                 {
                     if (!GetMD5HashFromFile(fileName).Equals(remoteFile.MD5Hash))
                     {
-                        downLoadCompeletedFiles.Add(remoteFile);
+                        needDownLoadFiles.Add(remoteFile);
                         DeleteFile(fileName);
                     }
                 }
                 else
                 {
-                    downLoadCompeletedFiles.Add(remoteFile);
+                    needDownLoadFiles.Add(remoteFile);
                 }
             }
 
             //要创建临时下载文件的文件夹
-            var paths = downLoadCompeletedFiles
-                .Select(f => Path.Combine(_tempBakcupDirectory, f.Path))
+            var paths = needDownLoadFiles
+                .Select(f => Path.Combine(_tempDownloadDirectory, f.Path))
                 .Distinct();
             //创建下载目录
             foreach (var path in paths.Where(dir => !Directory.Exists(dir)))
@@ -111,8 +111,8 @@ namespace SysAutoUpdater.Logic
                 Directory.CreateDirectory(path);
             }
 
-            downLoadedFiles = files.Except(downLoadCompeletedFiles).ToList();
-            return downLoadCompeletedFiles;
+            downLoadedFiles = files.Except(needDownLoadFiles).ToList();
+            return needDownLoadFiles;
         }
         
         private void DownLoadFiles(object obj)
@@ -163,7 +163,7 @@ namespace SysAutoUpdater.Logic
                             try
                             {
                                 byte[] data = e.Result;
-                                File.WriteAllBytes(Path.Combine(_tempBakcupDirectory, downLoadFile.Path, downLoadFile.Name), data);
+                                File.WriteAllBytes(Path.Combine(_tempDownloadDirectory, downLoadFile.Path, downLoadFile.Name), data);
 
                                 var userFile = e.UserState as RemoteFile;
                                 updatedFileList.Add(userFile);
@@ -231,33 +231,33 @@ namespace SysAutoUpdater.Logic
         /// </summary>
         public void Update()
         {
-            var remotFiles = GetServerUpdateFiles(_serverUpdateListPath);
+            var remoteFiles = GetServerUpdateFiles(_serverUpdateListPath);
             var needDownLoadFiles = new List<RemoteFile>();
 
-            foreach (var remotFile in remotFiles)
+            foreach (var remoteFile in remoteFiles)
             {
                 //文件夹
-                var dirName = Path.Combine(_currentDirectory, remotFile.Path);
+                var dirName = Path.Combine(_currentDirectory, remoteFile.Path);
                 var isNeedReDownload = false;
 
                 //如果不存在此路径，文件本地不存在
                 if (!Directory.Exists(dirName))
                 {
                     Directory.CreateDirectory(dirName);
-                    needDownLoadFiles.Add(remotFile);
+                    needDownLoadFiles.Add(remoteFile);
                     isNeedReDownload = true;
                 }
                 else
                 {
-                    dirName = Regex.Replace(Path.Combine(dirName, remotFile.Name), "\\.config.xml$", ".config", RegexOptions.IgnoreCase);
+                    dirName = Regex.Replace(Path.Combine(dirName, remoteFile.Name), "\\.config.xml$", ".config", RegexOptions.IgnoreCase);
 
                     //如果这个文件存在
                     if (File.Exists(dirName))
                     {
                         //如果文件MD5不一样
-                        if (!GetMD5HashFromFile(dirName).Equals(remotFile.MD5Hash))
+                        if (!GetMD5HashFromFile(dirName).Equals(remoteFile.MD5Hash))
                         {
-                            needDownLoadFiles.Add(remotFile);
+                            needDownLoadFiles.Add(remoteFile);
                             //设置属性为正常
                             SetAttributes(dirName);
 
@@ -266,15 +266,15 @@ namespace SysAutoUpdater.Logic
                     }
                     else
                     {
-                        needDownLoadFiles.Add(remotFile);
+                        needDownLoadFiles.Add(remoteFile);
                         isNeedReDownload = true;
                     }
                 }
 
                 if (isNeedReDownload)
                 {
-                    var tempDir = Path.Combine(_tempBakcupDirectory, remotFile.Path);
-                    ClearTempDownLoadDirectory(tempDir, remotFile.Name);
+                    var tempDir = Path.Combine(_tempDownloadDirectory, remoteFile.Path);
+                    ClearTempDownLoadDirectory(tempDir, remoteFile.Name);
                 }
             }
 
@@ -330,7 +330,7 @@ namespace SysAutoUpdater.Logic
                             try
                             {
                                 byte[] data = e.Result;
-                                File.WriteAllBytes(Path.Combine(_tempBakcupDirectory, downLoadFile.Path, downLoadFile.Name), data);
+                                File.WriteAllBytes(Path.Combine(_tempDownloadDirectory, downLoadFile.Path, downLoadFile.Name), data);
                                 var userFile = e.UserState as RemoteFile;
                                 updatedFileList.Add(userFile);
 
@@ -435,7 +435,7 @@ namespace SysAutoUpdater.Logic
         {
             foreach (var file in files)
             {
-                var fileName = Path.Combine(_tempBakcupDirectory, file.Path, file.Name);
+                var fileName = Path.Combine(_tempDownloadDirectory, file.Path, file.Name);
                 var targetPath = Path.Combine(_currentDirectory, file.Path);
                 if (!Directory.Exists(targetPath))
                 {
@@ -459,7 +459,7 @@ namespace SysAutoUpdater.Logic
                         {
                             if ((++tryCount) == 1)
                             {
-                                AddSecurityControll2File(targetPath);
+                                AddSecurityControlToFile(targetPath);
                                 continue;
                             }
                             throw e;
@@ -511,7 +511,7 @@ namespace SysAutoUpdater.Logic
                             node.ChildNodes.Cast<XmlNode>()
                                 .Select(xmlNode => new RemoteFile(xmlNode))
                                 .Where(remoteFile => IsInsideDirectory(_currentDirectory, remoteFile)
-                                    && IsInsideDirectory(_tempBakcupDirectory, remoteFile))
+                                    && IsInsideDirectory(_tempDownloadDirectory, remoteFile))
                         );
                         stream.Dispose();
                         return needDownLoadFiles;
@@ -645,7 +645,7 @@ namespace SysAutoUpdater.Logic
             }
         }
 
-        private void AddSecurityControll2File(string filePath)
+        private void AddSecurityControlToFile(string filePath)
         {
             // Get a FileSecurity object that represents the 
             // current security settings.
@@ -667,7 +667,7 @@ namespace SysAutoUpdater.Logic
             }
         }
 
-        private void AddSecurityControll2Folder(string dirPath)
+        private void AddSecurityControlToFolder(string dirPath)
         {
             // Get a DirectorySecurity object that represents the 
             // current security settings.
