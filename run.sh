@@ -35,7 +35,7 @@ case "${1:-}" in
     xvfb-run -a dotnet test BelmeDex.sln --no-build
     ;;
   start)
-    cd 001_BelmeDex/src/bin/Debug
+    cd BelmeDex/src/bin/Debug
     if [ -n "${DISPLAY:-}" ]; then mono BelmeDex.exe; else xvfb-run -a -s "-screen 0 1280x800x24" mono BelmeDex.exe; fi
     ;;
   *)
