@@ -29,19 +29,25 @@ namespace BelmeDex.Tests
         [Fact]
         public void TemplateDesignPreviewsTheChosenTemplate()
         {
-            using (var form = new FrmTemplateDesign())
+            // Made and driven on the main window's thread, as a program runs its windows: under
+            // Mono a window of another thread waits for an X event that the main window's loop
+            // may take first.
+            FrmMainWeb.Instance.Invoke(new Action(() =>
             {
-                Handle(form, "FrmTemplateDesign_Load");
-                var templates = Field<ComboBox>(form, "cmbTemplates");
-                templates.SelectedItem = templates.Items.Cast<string>().Single(path => path.EndsWith("136.jsonc"));
-                Assert.Contains("\"barcode\"", Field<RichTextBox>(form, "richTextBox1").Text);
+                using (var form = new FrmTemplateDesign())
+                {
+                    Handle(form, "FrmTemplateDesign_Load");
+                    var templates = Field<ComboBox>(form, "cmbTemplates");
+                    templates.SelectedItem = templates.Items.Cast<string>().Single(path => path.EndsWith("136.jsonc"));
+                    Assert.Contains("\"barcode\"", Field<RichTextBox>(form, "richTextBox1").Text);
 
-                Handle(form, "btnPreview_Click");
+                    Handle(form, "btnPreview_Click");
 
-                var preview = (Bitmap)Field<PictureBox>(form, "pictureBox1").Image;
-                Assert.Equal(new Size(378, 514), preview.Size);
-                Assert.True(JobTests.CountDarkPixels(preview) > 1000);
-            }
+                    var preview = (Bitmap)Field<PictureBox>(form, "pictureBox1").Image;
+                    Assert.Equal(new Size(378, 514), preview.Size);
+                    Assert.True(JobTests.CountDarkPixels(preview) > 1000);
+                }
+            }));
         }
 
         [Fact]
