@@ -32,7 +32,7 @@ for _ in $(seq 60); do curl -s -o /dev/null http://127.0.0.1:18090/data/printcli
 
 case "${1:-}" in
   test)
-    xvfb-run -a dotnet test BelmeDex.sln --no-build
+    xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" dotnet test BelmeDex.sln --no-build
     ;;
   start)
     cd BelmeDex/src/bin/Debug
