@@ -183,6 +183,20 @@ namespace BelmeDex.Tests
         }
 
         [Fact]
+        public void StoreKeepsWorkingPastTheCheckpointOfItsLog()
+        {
+            // About 1200 pages of 8 KB: LiteDB copies its log into the data file once the log
+            // passes 1000 pages.
+            string prefix = "C" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var records = Enumerable.Range(0, 600).Select(i => new PrintInfoModel { id = Guid.NewGuid().ToString("N"), ydCode = prefix + "-" + i, templateId = "10001", data = new string('x', 16000), printStatus = 1, createTime = DateTime.Now }).ToList();
+
+            SocketHelper.SaveDataToDB(records);
+            Assert.Equal(600, TaskList(prefix, 0).Value<int>("dataCount"));
+            Assert.True(_page.net_deleteTaskByID(JsonConvert.SerializeObject(records.Select(r => r.id))));
+            Assert.Equal(0, TaskList(prefix, 0).Value<int>("dataCount"));
+        }
+
+        [Fact]
         public void BatchPrintMakesAPdfOnTheDefaultPrinter()
         {
             int pdfs = CountPdfs();

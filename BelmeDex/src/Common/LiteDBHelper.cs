@@ -12,7 +12,17 @@ namespace BelmeDex.Common
     /// </summary>
     public static class LiteDBHelper
     {
-        private static readonly LiteDatabase _database = new LiteDatabase(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "printData.db"));
+        /// <summary>
+        /// Opened on one stream per file, which LiteDB's readers and writer share. Given a file name
+        /// it reads through streams of its own, and Mono keeps a write of a whole 8 KB page in the
+        /// writer's buffer, where they don't see it: copying the log into the data file then failed.
+        /// </summary>
+        private static readonly LiteDatabase _database = new LiteDatabase(OpenFile("printData.db"), logStream: OpenFile("printData-log.db"));
+
+        private static FileStream OpenFile(string name)
+        {
+            return new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+        }
 
         /// <summary>
         /// Records older than this many days are removed by DeleteExpireData.
